@@ -22,7 +22,7 @@ public class SimpleAlert : MonoBehaviour
 
     private List<GameObject> alertPool = new List<GameObject>();
 
-    void Start()
+    void Awake()
     {
         if(alertNotice.activeSelf)
         {

@@ -493,6 +493,7 @@ namespace MrGrpcStreamView
             {
                 StopCoroutine(streamingCoroutine);
             }
+            grpcTask?.Cancel();
             streamImage.color = new Color32(53, 53, 53, 225);
             fpsTxt.text = "0";
             isCheckingServer = false;
