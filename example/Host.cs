@@ -71,7 +71,7 @@ public static class Host
                     Click(f[0]);
                     break;
                 case "type":
-                    Find(f[0]).GetComponent<TMP_InputField>().text = f[1];
+                    Target(f[0]).GetComponent<TMP_InputField>().text = f[1];
                     break;
                 case "show":
                     Show();
@@ -156,14 +156,15 @@ public static class Host
         }
     }
 
+    private static GameObject Target(string name)
+    {
+        return Find(name) ?? throw new ArgumentException("nothing active is named " + name);
+    }
+
     private static void Click(string name)
     {
-        GameObject target = Find(name);
-        if (target == null)
-        {
-            Out.WriteLine("nothing active is named " + name);
-        }
-        else if (target.GetComponent<Button>() != null)
+        GameObject target = Target(name);
+        if (target.GetComponent<Button>() != null)
         {
             target.GetComponent<Button>().onClick.Invoke();
         }

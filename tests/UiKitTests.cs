@@ -40,9 +40,10 @@ public class UiKitTests : SceneTest
     [Fact]
     public void NoticeTextIsReplacedBySecondCallThenHidden()
     {
-        Do("notice 연결중", "notice 재시도");
+        Do("notice 연결중");
         GameObject notice = RenretoUIPanel.Instance.simpleAlert.alertNotice;
         Assert.True(notice.activeSelf);
+        Do("notice 재시도");
         Assert.Equal("재시도", TextOf(notice, "txtMessage"));
         Do("hidenotice");
         Assert.False(notice.activeSelf);

@@ -211,6 +211,7 @@ namespace UnityEngine
     /// <summary>Kept in PlayerPrefs.json under Application.persistentDataPath.</summary>
     public static class PlayerPrefs
     {
+        private static readonly object gate = new object();
         private static Dictionary<string, string> prefs;
         private static string loadedFrom;
 
@@ -233,7 +234,7 @@ namespace UnityEngine
 
         public static string GetString(string key, string defaultValue)
         {
-            lock (typeof(PlayerPrefs))
+            lock (gate)
             {
                 return Prefs.TryGetValue(key, out string value) ? value : defaultValue;
             }
@@ -243,7 +244,7 @@ namespace UnityEngine
 
         public static void SetString(string key, string value)
         {
-            lock (typeof(PlayerPrefs))
+            lock (gate)
             {
                 Prefs[key] = value;
             }
@@ -253,7 +254,7 @@ namespace UnityEngine
 
         public static void Save()
         {
-            lock (typeof(PlayerPrefs))
+            lock (gate)
             {
                 Directory.CreateDirectory(Application.persistentDataPath);
                 File.WriteAllText(FilePath, JsonSerializer.Serialize(Prefs));
