@@ -112,14 +112,14 @@ public sealed class StandInServers : Rtspstream.Rtspstream.RtspstreamBase, IDisp
             {
                 return;
             }
-            var posted = new MemoryStream();
-            context.Request.InputStream.CopyTo(posted);
-            string frame = Frames().FirstOrDefault(f => File.ReadAllBytes(f).AsSpan().SequenceEqual(posted.ToArray()));
+            var body = new MemoryStream();
+            context.Request.InputStream.CopyTo(body);
+            byte[] posted = body.ToArray();
+            string frame = Frames().FirstOrDefault(f => File.ReadAllBytes(f).AsSpan().SequenceEqual(posted));
             string plate = frame != null && File.Exists(SideFile(frame)) ? File.ReadAllText(SideFile(frame)).Trim() : "";
             string json = plate.Length > 0 ? JsonSerializer.Serialize(new[] { new { plate } }) : "[]";
-            byte[] body = Encoding.UTF8.GetBytes(json);
             context.Response.ContentType = "application/json";
-            context.Response.OutputStream.Write(body);
+            context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(json));
             context.Response.Close();
         }
     }
