@@ -218,6 +218,11 @@ public static class Host
     private static void Resize(string path, float width, float height, TextureUtil.ImageFilterMode mode)
     {
         Sprite sprite = TextureUtil.GetSpriteFromByte(File.ReadAllBytes(path));
+        if (sprite == null)
+        {
+            Out.WriteLine("error: not an image: " + path);
+            return;
+        }
         Texture2D result = TextureUtil.ResizeTexture(sprite.texture, mode, width, height);
         Out.WriteLine($"{sprite.texture.width}x{sprite.texture.height} -> {result.width}x{result.height} ({mode}), RGBA rows from the bottom:");
         Color[] pixels = result.GetPixels();

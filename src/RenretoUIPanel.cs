@@ -47,7 +47,7 @@ public class RenretoUIPanel : MonoBehaviour
         }
         else if (_instance != this)
         {
-            Destroy(_instance);
+            Destroy(_instance.gameObject);
             _instance = this;
         }
         
@@ -80,12 +80,13 @@ public class RenretoUIPanel : MonoBehaviour
     }
 
     /// <summary>
-    /// Each call adds another pair of listeners. Only HideLoadingPanel removes them, so they pile
-    /// up until then.
+    /// Each call replaces the retry and exit listeners of the call before.
     /// </summary>
     public void ShowNetworkError(Action<string> btnCallBack)
     {
         SetPanelVisibility(ePanelSort.networkError);
+        networkErrorRetryBtn.onClick.RemoveAllListeners();
+        networkErrorExitBtn.onClick.RemoveAllListeners();
         networkErrorRetryBtn.onClick.AddListener(() =>
         {
             if (btnCallBack != null)

@@ -38,8 +38,8 @@ public class TextureUtil : MonoBehaviour
             int mod = 0;
 
             // Splits the flat index row by row. With a width of 64, i = 130 gives x 2 and y 2.
-            mX = (float)((i % xWidth));
-            mod = (int)(i / xWidth);
+            mX = (float)((i % (int)xWidth));
+            mod = (int)(i / (int)xWidth);
             mY = (float)(mod);
 
             // Maps the output pixel into source space. Output x 2 of 64 on a 256-wide source gives
@@ -49,8 +49,8 @@ public class TextureUtil : MonoBehaviour
 
             if (pFilterMode == ImageFilterMode.Nearest)
             {
-                vResultReltivePos.x = Mathf.Round(vResultReltivePos.x);
-                vResultReltivePos.y = Mathf.Round(vResultReltivePos.y);
+                vResultReltivePos.x = Mathf.Min(Mathf.Round(vResultReltivePos.x), vSourceSize.x - 1);
+                vResultReltivePos.y = Mathf.Min(Mathf.Round(vResultReltivePos.y), vSourceSize.y - 1);
 
                 int xSourceIndex = (int)(vResultReltivePos.y * vSourceSize.x + vResultReltivePos.x);
 
@@ -66,9 +66,9 @@ public class TextureUtil : MonoBehaviour
                 // These are the four neighbours. On a whole-number position, floor equals ceil, so
                 // all four are the same pixel.
                 int P1 = (int)(Mathf.Floor(vResultReltivePos.y) * vSourceSize.x + Mathf.Floor(vResultReltivePos.x));
-                int P2 = (int)(Mathf.Floor(vResultReltivePos.y) * vSourceSize.x + Mathf.Ceil(vResultReltivePos.x));
-                int P3 = (int)(Mathf.Ceil(vResultReltivePos.y) * vSourceSize.x + Mathf.Floor(vResultReltivePos.x));
-                int P4 = (int)(Mathf.Ceil(vResultReltivePos.y) * vSourceSize.x + Mathf.Ceil(vResultReltivePos.x));
+                int P2 = (int)(Mathf.Floor(vResultReltivePos.y) * vSourceSize.x + Mathf.Min(Mathf.Ceil(vResultReltivePos.x), vSourceSize.x - 1));
+                int P3 = (int)(Mathf.Min(Mathf.Ceil(vResultReltivePos.y), vSourceSize.y - 1) * vSourceSize.x + Mathf.Floor(vResultReltivePos.x));
+                int P4 = (int)(Mathf.Min(Mathf.Ceil(vResultReltivePos.y), vSourceSize.y - 1) * vSourceSize.x + Mathf.Min(Mathf.Ceil(vResultReltivePos.x), vSourceSize.x - 1));
 
                 aColor[i] = Color.Lerp(Color.Lerp(aSourceColor[P1], aSourceColor[P2], ru), Color.Lerp(aSourceColor[P3], aSourceColor[P4], ru), rv);
             }
@@ -108,7 +108,10 @@ public class TextureUtil : MonoBehaviour
     {
         // LoadImage resizes the texture to the decoded image, so the 0x0 size is replaced.
         Texture2D texture = new Texture2D(0, 0);
-        texture.LoadImage(data);
+        if (!texture.LoadImage(data))
+        {
+            return null;
+        }
         Rect rect = new Rect(0, 0, texture.width, texture.height);
         // The sprite covers the whole image, with a centred pivot and 100 pixels per unit.
         return Sprite.Create(texture, rect, new Vector2(0.5f, 0.5f), 100f);

@@ -70,9 +70,11 @@ public class UiKitTests : SceneTest
         Do("loading", "hideloading");
         Assert.False(panel.loadingPanel.activeSelf);
 
-        // HideLoadingPanel drops the retry and exit listeners, so only the newest pair answers.
+        // Hiding the panel or showing it again leaves only the newest pair of listeners to answer.
         Do("neterror", "hideloading", "neterror", "click networkErrorRetryBtn");
         Assert.Equal(3, Callbacks().Length);
+        Do("hideneterror", "neterror", "click networkErrorRetryBtn");
+        Assert.Equal(4, Callbacks().Length);
 
         Do("alert 제목|내용|확인", "confirm 제목|내용|예|아니오", "clear");
         Assert.Null(Host.Find("alertWithOneBtn"));
@@ -100,7 +102,9 @@ public class UiKitTests : SceneTest
     [InlineData("01.png|3|3|Biliner", "4x4 -> 3x3", "00B464FF 50B464FF A0B464FF")]
     [InlineData("01.png|2|2|Average", "4x4 -> 2x2", "005A64FF 5A5A64FF")]
     [InlineData("03.jpg|4|2|Nearest", "16x8 -> 4x2", "1F1EDCFF 1F1EDCFF 1F1EDCFF 1F1EDCFF")]
-    public void ResizeReadsTheImageAndShrinksItByMode(string arguments, string sizes, string pixels)
+    [InlineData("01.png|8|8|Nearest", "4x4 -> 8x8", "780064FF 780064FF B40064FF B40064FF")]
+    [InlineData("01.png|8|8|Biliner", "4x4 -> 8x8", "780064FF 960064FF B40064FF B40064FF")]
+    public void ResizeReadsTheImageAndScalesItByMode(string arguments, string sizes, string pixels)
     {
         Do("resize " + Path.Combine(System.AppContext.BaseDirectory, "data", "frames", arguments));
         string[] lines = output.ToString().Split('\n');

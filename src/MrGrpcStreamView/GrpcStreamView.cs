@@ -76,7 +76,7 @@ namespace MrGrpcStreamView
         public TMP_InputField inputPort;
 
         public bool fullScreenMode;
-        public Color colorSelected = new Color(0, 85, 182); // 0055b6;
+        public Color colorSelected = new Color(0, 85 / 255f, 182 / 255f); // 0055b6;
 
         public ConnetionInfoPool connectionInfoScrollView;
         public ScreenMenuButton screenMenuBtn;
@@ -85,6 +85,7 @@ namespace MrGrpcStreamView
         private volatile bool canGetDetectedOfDelay = true;
 
         private GrpcStreamClient client;
+        private Channel channel;
         private Thread thread;
         private bool canStream = false;
         private Texture2D tex; // for using LoadImage function
@@ -165,7 +166,10 @@ namespace MrGrpcStreamView
         IEnumerator StartStreaming()
         {
             Debug.Log($"-- StartStreaming --");
-            tex = new Texture2D(0, 0);
+            if (tex == null)
+            {
+                tex = new Texture2D(0, 0);
+            }
 
             AddStatusString($"영상 수신 정보 [{HOST} : {PORT}]", StatusModel.MSG_TYPE_INFO);
 
@@ -184,7 +188,7 @@ namespace MrGrpcStreamView
                     AuthToken token = new AuthToken()
                     {
                         Token = "check",
-                        Channel = 1,
+                        Channel = CHANNEL,
                         ImageWidth = detectWidth,
                         ImageHeight = detectHeight
                     };
@@ -258,7 +262,7 @@ namespace MrGrpcStreamView
         IEnumerator GrpcStreamProcedure()
         {
             var token = "ct_" + DateTime.Now;
-            startSec = DateTime.Now.Millisecond;
+            startSec = Environment.TickCount;
             var authToken = new AuthToken
             {
                 Token = token,
@@ -315,7 +319,7 @@ namespace MrGrpcStreamView
                     isShowingScreen = false;
                 }
 
-                endSec = DateTime.Now.Millisecond;
+                endSec = Environment.TickCount;
 
                 int diffrentSec = 0;
                 if (endSec > startSec)
@@ -347,14 +351,18 @@ namespace MrGrpcStreamView
 
         private void OnPlateDetectResult(List<CarDetectedModel> plateList)
         {
-            carDetectedList.Clear();
-            if (plateList != null
-            && plateList.Count > 0)
+            // Runs on a worker thread: the list is filled and read on the main thread alone.
+            UnityMainThreadDispatcher.Instance().Enqueue(() =>
             {
-                Log($"OnPlateDetectResult DetectedCount <= {plateList.Count}");
-                carDetectedList.AddRange(plateList);
-            }
-            UnityMainThreadDispatcher.Instance().Enqueue(DoWithPlateInfoMakeDelay);
+                carDetectedList.Clear();
+                if (plateList != null
+                && plateList.Count > 0)
+                {
+                    Log($"OnPlateDetectResult DetectedCount <= {plateList.Count}");
+                    carDetectedList.AddRange(plateList);
+                }
+                DoWithPlateInfoMakeDelay();
+            });
         }
 
         private void DoWithPlateInfoMakeDelay()
@@ -375,7 +383,7 @@ namespace MrGrpcStreamView
             for (int index = 0; index < carDetectedList.Count; index++)
             {
                 carDetectedModel = carDetectedList[index];
-                Log("Processing dispatched detected data => " + carDetectedModel.ToString());
+                Log("Processing dispatched detected data => " + carDetectedModel?.ToString());
                 if (carDetectedModel != null)
                 {
                     if (!string.IsNullOrEmpty(carDetectedModel.plate))
@@ -481,8 +489,9 @@ namespace MrGrpcStreamView
 
         private GrpcStreamClient GetClientFromUserInput()
         {
+            channel?.ShutdownAsync();
             return new GrpcStreamClient(new Rtspstream.Rtspstream.RtspstreamClient(
-                new Channel($"{ HOST }:{ PORT }", ChannelCredentials.Insecure))
+                channel = new Channel($"{ HOST }:{ PORT }", ChannelCredentials.Insecure))
                 );
         }
 
@@ -600,6 +609,11 @@ namespace MrGrpcStreamView
             }
             if (!isCheckingServer)
             {
+                if (streamingCoroutine != null)
+                {
+                    StopCoroutine(streamingCoroutine);
+                }
+                grpcTask?.Cancel();
                 streamingCoroutine = StartCoroutine(StartStreaming());
             }
         }
@@ -643,6 +657,7 @@ namespace MrGrpcStreamView
             && streamData.Image.Length > 0)
             {
                 byte[] data = streamData.Image.ToByteArray();
+                currentData = data;
                 Log($"CallAPI => dataLength : {streamData.Image.Length}");
                 _ = Task.Run(async () =>
                 {
