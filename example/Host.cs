@@ -347,7 +347,7 @@ public static class Host
         SimpleAlert alert = Add<SimpleAlert>("simpleAlert", parent);
         GameObject templates = Make("templates", alert.gameObject, false);
 
-        var one = Add<SimpleAlertwithCallbackOneBtn>("alertWithOneBtn", templates);
+        var one = Add<SimpleAlertWithCallbackOneBtn>("alertWithOneBtn", templates);
         one.simpleAlert = alert;
         one.txtTitle = Text("txtTitle", one.gameObject, "");
         one.txtMessage = Text("txtMessage", one.gameObject, "");

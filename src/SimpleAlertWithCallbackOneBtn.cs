@@ -3,9 +3,9 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class SimpleAlertwithCallbackOneBtn : SimpleAlertWithCallback
+public class SimpleAlertWithCallbackOneBtn : SimpleAlertWithCallback
 {
-    private readonly string TAG = "[SimpleAlertwithCallbackOneBtn]";
+    private readonly string TAG = "[SimpleAlertWithCallbackOneBtn]";
     public Button btnConfirm;
     public TextMeshProUGUI txtTitle;
     public TextMeshProUGUI txtMessage;
