@@ -305,9 +305,9 @@ namespace MrGrpcStreamView
 
                         currentData = new byte[data.Length];
                         data.CopyTo(currentData, 0);
-                        var subtitlePath = SingletonPattern<Logger>.Instance.GetSaveImgInvokeFullPath($"{tex.width}X{tex.height}_invoke.png");
-                        Log("Save invoking image : " + subtitlePath);
-                        SingletonPattern<Logger>.Instance.SaveInvokeImage(currentData, subtitlePath);
+                        var invokeImagePath = SingletonPattern<Logger>.Instance.GetSaveImgInvokeFullPath($"{tex.width}X{tex.height}_invoke.png");
+                        Log("Save invoking image : " + invokeImagePath);
+                        SingletonPattern<Logger>.Instance.SaveInvokeImage(currentData, invokeImagePath);
                     }
                     if (streamData.CarDetected < 1)
                     {
