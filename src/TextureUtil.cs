@@ -33,14 +33,9 @@ public class TextureUtil : MonoBehaviour
         Vector2 vResultReltivePos;
         for (i = 0; i < xLength; i++)
         {
-            float mX = 0.0f;
-            float mY = 0.0f;
-            int mod = 0;
-
             // Splits the flat index row by row. With a width of 64, i = 130 gives x 2 and y 2.
-            mX = (float)((i % (int)xWidth));
-            mod = (int)(i / (int)xWidth);
-            mY = (float)(mod);
+            float mX = i % (int)xWidth;
+            float mY = i / (int)xWidth;
 
             // Maps the output pixel into source space. Output x 2 of 64 on a 256-wide source gives
             // 8.0.
@@ -93,7 +88,7 @@ public class TextureUtil : MonoBehaviour
                     }
                 }
 
-                aColor[i] = aColorTemp / (float)iColorCount;
+                aColor[i] = aColorTemp / iColorCount;
             }
         }
 
