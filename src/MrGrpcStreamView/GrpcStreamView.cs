@@ -90,7 +90,6 @@ namespace MrGrpcStreamView
         private bool canStream = false;
         private Texture2D tex; // for using LoadImage function
 
-        // 1# >> Entire Streaming procedure
         private CielaSpike.Task grpcTask;
         private float CHECK_SERVER_WAITING = 0.6f;
 
